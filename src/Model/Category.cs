@@ -16,6 +16,11 @@ namespace Talrotro.EMSX.ControlPanel.Model
 		Fill = 0x04,
 		Input = 0x08,
 		Subscription = 0x10,
-		System = 0x20
+		System = 0x20,
+		/// <summary>
+		/// The must-have fields: every System field is required.
+		/// </summary>
+		Required = System,
+		User = 0x40
 	}
 }

@@ -615,11 +615,11 @@ namespace Talrotro.EMSX.ControlPanel.Model
             return m_fieldsByDisplayName[displayName];
         }
 
-        public List<FieldInfo> GetFieldsByCategory(Category category)
+        public FieldInfo[] GetFieldsByCategory(Category category)
         {
             // Returns fields that carry every flag in category. Order | Input matches EMSX_TICKER
             // but not EMSX_WORKING, and a zero value matches all fields.
-            return m_fields.Where(fieldInfo => (category == (fieldInfo.Category & category))).ToList();
+            return m_fields.Where(fieldInfo => (category == (fieldInfo.Category & category))).ToArray();
         }
 
         public List<FieldInfo> Fields

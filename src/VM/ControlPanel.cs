@@ -11,6 +11,7 @@ using Talrotro.EMSX.ControlPanel.Common.Resource;
 using Talrotro.EMSX.ControlPanel.Common.Utils;
 using Talrotro.EMSX.ControlPanel.Model;
 using Talrotro.EMSX.ControlPanel.Widget;
+using Talrotro.Util;
 using Bloomberg.Util;
 using Microsoft.Office.Interop.Excel;
 using Application = Microsoft.Office.Interop.Excel.Application;
