@@ -222,13 +222,13 @@ namespace Talrotro.EMSX.ControlPanel.VM
                 m_routeBlotter = new RouteBlotter();
                 m_orderBlotter = new OrderBlotter();
 
-                m_stageBlotter.ExcelAdapter = XlAdapter;
-                m_routeBlotter.ExcelAdapter = XlAdapter;
-                m_orderBlotter.ExcelAdapter = XlAdapter;
-
                 m_orderBlotter.ControlPanel = this;
                 m_routeBlotter.ControlPanel = this;
                 m_stageBlotter.ControlPanel = this;
+
+                m_stageBlotter.ExcelAdapter = XlAdapter;
+                m_routeBlotter.ExcelAdapter = XlAdapter;
+                m_orderBlotter.ExcelAdapter = XlAdapter;
 
                 // Initialize the WaitTime shown on the control panel
                 _waitTime = RegistrySettings.EmsxSystemDefaultDelayInSeconds.Value;
@@ -259,6 +259,10 @@ namespace Talrotro.EMSX.ControlPanel.VM
                     ControlPane = new MainPanel(null, null, null, this);
                 }
             }
+
+            // The status, the beta/prod choice and their colours were set above without a
+            // notification, and the views read them before.
+            NotifyCommonPropertyChange();
         }
 
         public void Refresh()
