@@ -15,9 +15,7 @@ namespace Bloomberglp.Blpapi
     {
         public enum ClientModeType
         {
-            AUTO,
-            DAPI,
-            SAPI
+            AUTO
         }
 
         public string ServerHost { get; set; }
