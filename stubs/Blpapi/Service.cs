@@ -19,7 +19,7 @@ namespace Bloomberglp.Blpapi
             m_operations = operations.ToDictionary(o => o.Name);
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         internal StandInServer Server { get; private set; }
 
@@ -54,7 +54,7 @@ namespace Bloomberglp.Blpapi
             RequestDefinition = requestDefinition;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public SchemaElementDefinition RequestDefinition { get; private set; }
     }
@@ -167,7 +167,7 @@ namespace Bloomberglp.Blpapi
             m_values.AddRange(values);
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         internal Element Add(Element element)
         {

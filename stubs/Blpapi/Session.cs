@@ -230,7 +230,7 @@ namespace Bloomberglp.Blpapi
             Value = Interlocked.Decrement(ref sm_lastInternalValue);
         }
 
-        public long Value { get; private set; }
+        internal long Value { get; private set; }
 
         public override bool Equals(object obj)
         {
