@@ -94,9 +94,10 @@ namespace Talrotro.EMSX.ControlPanel.Model
             // In addition to internal data, we retrieve fields that TSEP has.
             // The fields that blp api returns has level definition, and if a field is part of level 16 in it,
             // it means that it is supported by TSEP.
+            BlpApiAdapter blpApiAdapter = null;
             try
             {
-                var blpApiAdapter = new BlpApiAdapter(PropertyManager.thePM.EmsxService, HandleResponses);
+                blpApiAdapter = new BlpApiAdapter(PropertyManager.thePM.EmsxService, HandleResponses);
                 Session session;
 
                 if (!blpApiAdapter.TryGetApiSession(MAX_WAIT_TIME, out session))
@@ -125,7 +126,7 @@ namespace Talrotro.EMSX.ControlPanel.Model
                 // arrives.
                 _responseEvent = new ManualResetEvent(false);
                 Logger.Info("Submitted request, beginning wait for meta data");
-                // The wait below ends only when HandleResponses sees a PARTIAL_RESPONSE event or
+                // The wait below ends only when HandleResponses sees the final RESPONSE event or
                 // throws; other event types never set it.
                 session.SendRequest(request, null);
 
@@ -172,10 +173,10 @@ namespace Talrotro.EMSX.ControlPanel.Model
                                                            "Strategy Name",
                                                            EmsxFieldType.String,
                                                            Category.Input);
-                                // These fields go into m_fields only, not into the name and
-                                // display-name lookups, so GetFieldByName returns null for them.
                                 fieldInfoBasketName.Id = m_fields.Count;
                                 m_fields.Add(fieldInfoBasketName);
+                                m_fieldsByName[fieldInfoBasketName.Name] = fieldInfoBasketName;
+                                m_fieldsByDisplayName[fieldInfoBasketName.DisplayName] = fieldInfoBasketName;
                             }
 
                             // Adds EMSX_BROKER_FIELD1 to EMSX_BROKER_FIELD10.
@@ -187,6 +188,8 @@ namespace Talrotro.EMSX.ControlPanel.Model
                                                                Category.Input);
                                 fieldInfo.Id = m_fields.Count;
                                 m_fields.Add(fieldInfo);
+                                m_fieldsByName[fieldInfo.Name] = fieldInfo;
+                                m_fieldsByDisplayName[fieldInfo.DisplayName] = fieldInfo;
                             }
 
                             // On this path these three messages are recorded here and again below,
@@ -228,6 +231,14 @@ namespace Talrotro.EMSX.ControlPanel.Model
             {
                 Logger.Error(exception.Message);
                 return false;
+            }
+            finally
+            {
+                // Every way out stops the session; a second Dispose does nothing.
+                if (blpApiAdapter != null)
+                {
+                    blpApiAdapter.Dispose();
+                }
             }
             return true;
         }
@@ -332,9 +343,11 @@ namespace Talrotro.EMSX.ControlPanel.Model
         /// </summary>
         private void HandleResponses(Event evt, BlpApiAdapterDelegateStatus connectorStatus)
         {
+            // Null once no request waits, e.g. after a timeout.
+            ManualResetEvent responseEvent = _responseEvent;
             try
             {
-                if (evt != null && evt.Type == Event.EventType.PARTIAL_RESPONSE)
+                if (evt != null && (evt.Type == Event.EventType.PARTIAL_RESPONSE || evt.Type == Event.EventType.RESPONSE))
                 {
                     foreach (Message msg in evt.GetMessages())
                     {
@@ -384,14 +397,20 @@ namespace Talrotro.EMSX.ControlPanel.Model
                             }
                         }
                     }
-                    // Set after each partial response event, not only after a final response.
-                    _responseEvent.Set();
+                    // Set only after the final response, once every part of the reply is in.
+                    if (evt.Type == Event.EventType.RESPONSE && responseEvent != null)
+                    {
+                        responseEvent.Set();
+                    }
                 }
             }
             catch (Exception e)
             {
                 Logger.Error(e.Message);
-                _responseEvent.Set();
+                if (responseEvent != null)
+                {
+                    responseEvent.Set();
+                }
             }
         }
         /// <summary>

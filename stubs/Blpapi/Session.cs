@@ -90,8 +90,8 @@ namespace Bloomberglp.Blpapi
         }
 
         /// <summary>
-        /// The reply comes as one PARTIAL_RESPONSE holding the data, then a RESPONSE that closes
-        /// the request. A null correlationId gets one made by the session.
+        /// The reply comes whole in one RESPONSE, which closes the request. A null correlationId
+        /// gets one made by the session.
         /// </summary>
         public CorrelationID SendRequest(Request request, CorrelationID correlationId)
         {
@@ -100,8 +100,7 @@ namespace Bloomberglp.Blpapi
                 correlationId = new CorrelationID();
             }
             Element reply = request.Service.Server.Answer(request);
-            Post(Event.EventType.PARTIAL_RESPONSE, request.Operation.Name, correlationId, reply);
-            Post(Event.EventType.RESPONSE, request.Operation.Name, correlationId, null);
+            Post(Event.EventType.RESPONSE, request.Operation.Name, correlationId, reply);
             return correlationId;
         }
 
