@@ -80,6 +80,25 @@ namespace Talrotro.EMSX.ControlPanel.Tests
         }
 
         [Fact]
+        public void AMacroThatFailsOnceRunIsNotRunAgainAndIsLogged()
+        {
+            // The action answers nothing, which is no bool.
+            Assert.False(m_adapter.CallVBAFunc0RunningTable<bool>(Constants.vba_OrderCancel));
+            Assert.Equal(new[] { Constants.vba_OrderCancel }, m_workbook.Actions);
+
+            Logger.XlAdapter = m_adapter;
+            try
+            {
+                m_adapter.CallVBASub0RunningTable("EMSXNoSuchAction");
+            }
+            finally
+            {
+                Logger.XlAdapter = null;
+            }
+            Assert.Equal(new[] { "ERROR EMSXNoSuchAction failed: Cannot run the macro 'EMSXNoSuchAction'." }, m_workbook.Log);
+        }
+
+        [Fact]
         public void LoggerWritesToTheWorkbookOnceItHasAnAdapter()
         {
             Logger.Info("dropped");

@@ -95,6 +95,13 @@ namespace Talrotro.EMSX.ControlPanel.Tests
                 Assert.True(heldCalled.WaitOne(5000));
                 Assert.Equal(new[] { BlpApiAdapterDelegateStatus.NewConnection }, heldStatuses);
 
+                // A session that ends while connected leaves the adapter disconnected, to retry.
+                Session session;
+                Assert.True(held.TryGetApiSession(0, out session));
+                session.Stop();
+                Assert.False(held.IsConnected);
+                Assert.Equal(new[] { BlpApiAdapterDelegateStatus.NewConnection, BlpApiAdapterDelegateStatus.Disconnected }, heldStatuses);
+
                 Assert.True(lackingCalled.WaitOne(5000));
                 Assert.False(lacking.IsConnected);
                 Assert.Equal(new[] { BlpApiAdapterDelegateStatus.Disconnected }, lackingStatuses);

@@ -522,6 +522,11 @@ namespace Talrotro.EMSX.ControlPanel.Common
             static public ApiConnectionStateConnected Instance { get { return _instance; } }
             private ApiConnectionStateConnected() {}
 
+            public override void Disconnect(BlpApiAdapter BlpApiAdapter)
+            {
+                BlpApiAdapter.Disconnect();
+            }
+
             static private readonly ApiConnectionStateConnected _instance = new ApiConnectionStateConnected();
         }
         #endregion    //Embedded Classes

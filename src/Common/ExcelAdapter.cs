@@ -19,8 +19,10 @@ namespace Talrotro.EMSX.ControlPanel.Common
     {
         static public readonly System.Reflection.Missing na = System.Reflection.Missing.Value;
         /// <summary>
-        /// Each VBA call is tried NumRetries times with RetryWaitPeriod milliseconds between tries.
-        /// With 3 tries and 10 ms, a call gives up after about 30 ms of waiting.
+        /// Each VBA call is tried NumRetries times with RetryWaitPeriod milliseconds between tries,
+        /// as long as it fails before Application.Run is called. Once Run was called the macro is
+        /// not run again, as it may already have acted. With 3 tries and 10 ms, a call gives up
+        /// after about 30 ms of waiting.
         /// </summary>
         static public readonly int NumRetries = 3;
         static public readonly int RetryWaitPeriod = 10;
@@ -305,10 +307,9 @@ namespace Talrotro.EMSX.ControlPanel.Common
         /// </summary>
         public void Dispose()
         {
+            CallVBAFunc0_AfterWorkbookClosedRunningTable<Boolean>(Constants.vba_StopEmsx);
             if (m_xlApp != null)
             {
-                CallVBAFunc0_AfterWorkbookClosedRunningTable<Boolean>(Constants.vba_StopEmsx);
-
                 Talrotro.Util.Excel.ExcelUtil.Release(ref m_xlApp);
             }
             // reset
@@ -342,9 +343,10 @@ namespace Talrotro.EMSX.ControlPanel.Common
         // <param name="sub"><\param>
         public void CallVBASub0RunningTable(string sub)
         {
-            // The attempt that completes without throwing exits via break. If all attempts throw,
-            // the sub is silently not run.
-            for (int i = 0; i < NumRetries; ++i)
+            // The attempt that completes without throwing exits via break. A failure is logged
+            // once no attempt is left.
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -357,12 +359,17 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[0] = sub;
                         // Late-bound Run on the COM object. The first parameter is the macro name
                         // and the rest are its arguments.
+                        runCalled = true;
                         a.GetType().InvokeMember("Run", BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.DeclaredOnly |BindingFlags.NonPublic, null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
                     });
                 }
-                catch
+                catch (Exception e)
                 {
+                    if (runCalled || i == NumRetries - 1)
+                    {
+                        Logger.Error(String.Format("{0} failed: {1}", sub, e.GetBaseException().Message));
+                    }
                     System.Threading.Thread.Sleep(RetryWaitPeriod);
                     continue;
                 }
@@ -377,7 +384,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         // <param name="data"><\param>
         public void CallVBASub1RunningTable(string sub, string data)
         {
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -388,6 +396,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[0] = sub;
                         parameters[1] = data;
 
+                        runCalled = true;
                         a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic, 
                             null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -413,7 +422,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
             // false" from "call never succeeded".
             T retVal = default(T);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -422,8 +432,9 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         Talrotro.Util.ExcelUtilVba.SetActiveWorkbook(a, WorkbookName);
                         object[] parameters = new object[1];
                         parameters[0] = function;
-                        // A cast failure from an unexpected VBA return type also counts as a
-                        // failed attempt and triggers a retry.
+                        // A cast failure from an unexpected VBA return type fails the call, which
+                        // then returns default(T) without running the macro again.
+                        runCalled = true;
                         retVal = (T)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -450,7 +461,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
             // activatable.
             T retVal = default(T);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -458,6 +470,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                     {
                         object[] parameters = new object[1];
                         parameters[0] = function;
+                        runCalled = true;
                         retVal = (T)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -485,7 +498,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
             // NumRetries failures, e.g. null for string.
             T1 retVal = default(T1);
             
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -495,6 +509,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         object[] parameters = new object[2];
                         parameters[0] = function;
                         parameters[1] = data;
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -524,7 +539,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
             // in declaration order after the macro name.
             T1 retVal = default(T1);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -536,6 +552,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[1] = data1;
                         parameters[2] = data2;
 
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic, null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
                     });
@@ -563,7 +580,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -576,6 +594,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[2] = data2;
                         parameters[3] = data3;
 
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -605,7 +624,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
             
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -619,6 +639,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[3] = data3;
                         parameters[4] = data4;
 
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -649,7 +670,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
             
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -663,6 +685,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[3] = data3;
                         parameters[4] = data4;
                         parameters[5] = data5;
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -694,7 +717,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -709,6 +733,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[4] = data4;
                         parameters[5] = data5;
                         parameters[6] = data6;
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -740,7 +765,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
 
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -756,6 +782,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[5] = data5;
                         parameters[6] = data6;
                         parameters[7] = data7;
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
@@ -789,7 +816,8 @@ namespace Talrotro.EMSX.ControlPanel.Common
         {
             T1 retVal = default(T1);
             
-            for (int i = 0; i < NumRetries; ++i)
+            bool runCalled = false;
+            for (int i = 0; i < NumRetries && !runCalled; ++i)
             {
                 try
                 {
@@ -806,6 +834,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
                         parameters[6] = data6;
                         parameters[7] = data7;
                         parameters[8] = data8;
+                        runCalled = true;
                         retVal = (T1)a.GetType().InvokeMember("Run", BindingFlags.DeclaredOnly | BindingFlags.Public 
                             | BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic,
                                                        null, a, parameters, System.Globalization.CultureInfo.CurrentUICulture);
