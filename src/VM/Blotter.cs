@@ -457,7 +457,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
 
         }
 
-        public override bool IsOrderBlotter() { return true; }
+        public override bool IsStageBlotter() { return true; }
 
         public override void CreateBlotter()
         {
@@ -553,7 +553,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
 
         }
 
-        public override bool IsOrderBlotter() { return true; }
+        public override bool IsRouteBlotter() { return true; }
 
         public override void CreateBlotter()
         {

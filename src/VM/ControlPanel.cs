@@ -292,9 +292,13 @@ namespace Talrotro.EMSX.ControlPanel.VM
                 // read from the current workbook.
                 XlAdapter.RefreshWorkbookConnectionRunningTable();
 
-                m_orderBlotter.LoadDataFromAdapter();
-                m_stageBlotter.LoadDataFromAdapter();
-                m_routeBlotter.LoadDataFromAdapter();
+                // There are no blotters while the metadata could not be loaded.
+                if (m_orderBlotter != null)
+                {
+                    m_orderBlotter.LoadDataFromAdapter();
+                    m_stageBlotter.LoadDataFromAdapter();
+                    m_routeBlotter.LoadDataFromAdapter();
+                }
             }
 
             NotifyCommonPropertyChange();
@@ -406,7 +410,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
                 _WantBeta = value;
                 _WantProd = !value;
 
-                ConnectionStatusString = "BETA";
+                ConnectionStatusString = value ? "BETA" : "PROD";
 
                 IsBeta = _WantBeta;
 
@@ -432,7 +436,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
                 _WantProd = value;
                 _WantBeta = !value;
 
-                ConnectionStatusString = "PROD";
+                ConnectionStatusString = value ? "PROD" : "BETA";
 
                 IsBeta = !_WantProd;
 
