@@ -33,14 +33,16 @@ namespace Talrotro.EMSX.ControlPanel.Widget.Controls
             child.Fill = adorningBrush;
             // Not hit-testable, so mouse events pass through to the list underneath.
             child.IsHitTestVisible = false;
+            AddVisualChild(child);
 
             // Opacity rises from 0.3 to 1.0 in one second and falls back, giving a two-second
-            // pulse that never stops.
+            // pulse that lasts until the adorner is removed from its layer.
             var animation = new DoubleAnimation(0.3, 1.0, new Duration(TimeSpan.FromSeconds(1.0))) {
                 AutoReverse = true,
                 RepeatBehavior = RepeatBehavior.Forever
             };
             adorningBrush.BeginAnimation(Brush.OpacityProperty, animation);
+            Unloaded += (sender, e) => adorningBrush.BeginAnimation(Brush.OpacityProperty, null);
         }
 
         public double LeftOffset {

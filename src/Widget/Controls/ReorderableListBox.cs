@@ -102,17 +102,17 @@ namespace Talrotro.EMSX.ControlPanel.Widget.Controls
         }
 
         /// <summary>
-        /// The flags are reset and the event raised only when a selection happened during this
-        /// press.
+        /// Every release ends the drag. The preview is removed and the event raised only when a
+        /// selection happened during this press.
         /// </summary>
         private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
             if (dragging && dragItemSelected) {
-                dragging = false;
                 dragItemSelected = false;
                 Adorner_Layer.Remove(overlayElement);
                 RoutedEventArgs e1 = new RoutedEventArgs(ItemsReorderedEvent, this);
                 base.RaiseEvent(e1);
             }
+            dragging = false;
         }
 
         /// <summary>
