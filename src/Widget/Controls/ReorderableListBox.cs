@@ -76,12 +76,12 @@ namespace Talrotro.EMSX.ControlPanel.Widget.Controls
         }
 
         /// <summary>
-        /// The preview is created only when a press changes the selection. Pressing an already
-        /// selected item raises no SelectionChanged, so that press produces no preview and no
-        /// event.
+        /// The preview is created only when a press selects an item. Pressing an already
+        /// selected item raises no SelectionChanged, and a Ctrl+press on it clears the selection,
+        /// so that press produces no preview and no event.
         /// </summary>
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e) {
-            if (dragging && !dragItemSelected) {
+            if (dragging && !dragItemSelected && SelectedIndex >= 0) {
                 dragItemSelected = true;
                 originalItemIndex = SelectedIndex;
                 var overlayContainer = (ListBoxItem)ItemContainerGenerator.ContainerFromIndex(SelectedIndex);
@@ -107,6 +107,7 @@ namespace Talrotro.EMSX.ControlPanel.Widget.Controls
         /// </summary>
         private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
             if (dragging && dragItemSelected) {
+                dragging = false;
                 dragItemSelected = false;
                 Adorner_Layer.Remove(overlayElement);
                 RoutedEventArgs e1 = new RoutedEventArgs(ItemsReorderedEvent, this);
