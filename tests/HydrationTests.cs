@@ -84,6 +84,33 @@ namespace Talrotro.EMSX.ControlPanel.Tests
         }
 
         [Fact]
+        public void AnEarlierErrorReplyDoesNotSkipTheBrokerFields()
+        {
+            XDocument refusing = StandInServer.ShippedData();
+            refusing.Root.Element("Operations").Element("Operation").Add(new XElement("Element", new XAttribute("name", "EMSX_TEAM")));
+            StandInServer server = StandInServer.Start("localhost", 8194, refusing);
+            try
+            {
+                Assert.False(m_mdm.HydrateFromEmsx());
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            server = StandInServer.Start("localhost", 8194);
+            try
+            {
+                Assert.True(m_mdm.HydrateFromEmsx());
+            }
+            finally
+            {
+                server.Stop();
+            }
+            Assert.NotNull(m_mdm.GetFieldByName("EMSX_BROKER_FIELD1"));
+        }
+
+        [Fact]
         public void AdapterConnectsToAServiceTheServerHoldsOnly()
         {
             StandInServer server = StandInServer.Start("localhost", 8194);

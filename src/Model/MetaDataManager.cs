@@ -163,9 +163,9 @@ namespace Talrotro.EMSX.ControlPanel.Model
                         // The event is reused from the metadata request, so it must be reset
                         // before the second send.
                         _responseEvent.Reset();
+                        // Only an error in the probe's own reply skips this block.
+                        errorReceived = false;
                         session.SendRequest(getBrokerField, null);
-                        // errorReceived is never set back to false, so an error seen by any
-                        // earlier request on this instance also skips this block.
                         if (_responseEvent.WaitOne(MAX_WAIT_TIME) && !errorReceived)
                         {
                             {
@@ -714,7 +714,7 @@ namespace Talrotro.EMSX.ControlPanel.Model
 
         private ManualResetEvent _responseEvent = null;
         /// <summary>
-        /// Set by HandleResponses and never cleared.
+        /// Set by HandleResponses, cleared before the broker probe.
         /// </summary>
         bool errorReceived = false;
     }
