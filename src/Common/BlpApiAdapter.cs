@@ -22,7 +22,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
 
             // The first connect attempt fires 50 ms after construction on a timer thread. The
             // timer is one-shot and is re-armed only through ResetTimer.
-            _connectTimer = new Timer(ConnectTimerCallback, this, (int)50, Timeout.Infinite);                           //Start the timer
+            _connectTimer = new Timer(ConnectTimerCallback, this, 50, Timeout.Infinite);                           //Start the timer
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
 
             _connectionState = ApiConnectionStateDisconnected.Instance;
 
-            _connectTimer = new Timer(ConnectTimerCallback, this, (int)50, Timeout.Infinite);                           //Start the timer
+            _connectTimer = new Timer(ConnectTimerCallback, this, 50, Timeout.Infinite);                           //Start the timer
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Talrotro.EMSX.ControlPanel.Common
         public void Dispose()
         {
             //If already disposed, just return
-            if (0 != Interlocked.CompareExchange(ref _isDisposed, (int) 1, (int) 0))
+            if (0 != Interlocked.CompareExchange(ref _isDisposed, 1, 0))
                 return;
 
             Dispose(true);

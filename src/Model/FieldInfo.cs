@@ -25,8 +25,7 @@ namespace Talrotro.EMSX.ControlPanel.Model
             // when EMSX_TYPE is not an exact EmsxFieldType name; HandleResponses catches that.
             Name = fieldElement.GetElementAsString("EMSX_FIELD_NAME");
             DisplayName = fieldElement.GetElementAsString("EMSX_DISP_NAME");
-            Category category = (Category)fieldElement.GetElementAsInt32("EMSX_LEVEL");
-            Category = category;
+            Category = (Category)fieldElement.GetElementAsInt32("EMSX_LEVEL");
             EmsxFieldType = (EmsxFieldType)System.Enum.Parse(typeof(EmsxFieldType), fieldElement.GetElementAsString("EMSX_TYPE"));
         }
 

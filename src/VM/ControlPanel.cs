@@ -117,13 +117,6 @@ namespace Talrotro.EMSX.ControlPanel.VM
         {
             get
             {
-                string unusedStatus = Strings.EngineNotRunning;
-
-                if (IsRunning)
-                {
-                    unusedStatus = Strings.EngineRunning;
-                }
-
                 return _connectionStatusString;
             }
             private set

@@ -110,8 +110,7 @@ namespace Talrotro.EMSX.ControlPanel.Widget.Controls
                 dragging = false;
                 dragItemSelected = false;
                 Adorner_Layer.Remove(overlayElement);
-                RoutedEventArgs e1 = new RoutedEventArgs(ItemsReorderedEvent, this);
-                base.RaiseEvent(e1);
+                RaiseEvent(new RoutedEventArgs(ItemsReorderedEvent, this));
             }
             dragging = false;
         }
