@@ -371,7 +371,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             // Enums are hydrated only when creating. If that fails, the short-circuit skips the
             // macro. On success the next blotter's UI is activated; otherwise the panel is
             // refreshed.
-            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>("emsx_CreateOrderBlotter", sb.ToString()))
+            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(Constants.vba_CreateOrderBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
@@ -393,7 +393,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             sb.Remove(sb.Length - 1, 1);
 
             // Updating does not hydrate enums.
-            if (ExcelAdapter.CallVBAFunc1RunningTable<bool, string>("emsx_UpdateOrderBlotter", sb.ToString()))
+            if (ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(Constants.vba_UpdateOrderBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
@@ -470,7 +470,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             }
             sb.Remove(sb.Length - 1, 1);
 
-            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>("emsx_CreateStageBlotter", sb.ToString()))
+            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(Constants.vba_CreateStageBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
@@ -493,7 +493,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             }
             sb.Remove(sb.Length - 1, 1);
 
-            if (ExcelAdapter.CallVBAFunc1RunningTable<bool, string>("emsx_UpdateStageBlotter", sb.ToString()))
+            if (ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(Constants.vba_UpdateStageBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
@@ -566,7 +566,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             }
             sb.Remove(sb.Length - 1, 1);
 
-            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>("emsx_CreateRouteBlotter", sb.ToString()))
+            if (ExcelAdapter.HydrateEnums() && ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(Constants.vba_CreateRouteBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
@@ -588,7 +588,7 @@ namespace Talrotro.EMSX.ControlPanel.VM
             sb.Remove(sb.Length - 1, 1);
 
             if (ExcelAdapter.CallVBAFunc1RunningTable<bool, string>(
-                "emsx_UpdateRouteBlotter", sb.ToString()))
+                Constants.vba_UpdateRouteBlotter, sb.ToString()))
             {
                 IsBlotterPresent = true;
                 IsBlotterOperable = true;
