@@ -688,9 +688,7 @@ namespace Talrotro.EMSX.ControlPanel.Model
         #endregion
 
         #region singleton
-        #region singleton
         static MetaDataManager sm_theMDM;
-        #endregion
         #endregion
 
         #region lockVar for singleton

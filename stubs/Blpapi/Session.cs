@@ -254,7 +254,7 @@ namespace Bloomberglp.Blpapi
     }
 
     /// <summary>
-    /// Passed through to Session.Subscribe; no job subscribes.
+    /// Passed through to Session.Subscribe; nothing in the panel subscribes.
     /// </summary>
     public class Subscription
     {
